@@ -18,7 +18,7 @@ public class HeightmapVisualizer : MonoBehaviour
         }
 
         var heightMapGenerator = new HeightMapGenerator();
-        heightMapGenerator.GenerateHeightmap(GenerationMode.preview);
+        heightMapGenerator.GenerateHeightmap(GenerationMode.Preview);
         Texture2D tex = HeightmapHelper.GenerateTextureFromHeightmap(heightMapGenerator.HeightMap);
 
         GetComponent<RawImage>().texture = tex;

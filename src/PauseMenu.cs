@@ -16,6 +16,14 @@ public class PauseMenu : MonoBehaviour
         UpdateSliderValueOnStart();
     }
 
+    void Update()
+    {
+        if (Input.GetKeyDown(KeyCode.Escape))
+        {
+            if (GameIsPaused) Resume(); else Pause();
+        }
+    }
+
     /// <summary>
     /// Frees the cursor, locks the player and stops time and audio. Resume undoes each step.
     /// </summary>

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Unity.Mathematics;
 using Utilities;
 using static Unity.Mathematics.math;
 using static Unity.Mathematics.noise;

@@ -34,12 +34,12 @@ namespace Voxels
             public bool generateColliders;
 
             /// <summary>
-            /// Only the mesh is built here; colliderMinMaxes stays empty because CreateColliders is
-            /// not called, even when generateColliders is set.
+            /// Builds the mesh, then box colliders from its visibility when generateColliders is set.
             /// </summary>
             public void Execute()
             {
                 CreateChunkMesh();
+                if (generateColliders) CreateColliders();
             }
 
             private void CreateColliders()
@@ -199,6 +199,8 @@ namespace Voxels
             /// </summary>
             private void CalculateVisibility(int dataSize, NativeArray<Voxel> data)
             {
+                // Local functions in a struct cannot use its fields, so the containers are copied (they share memory).
+                NativeArray<byte> vis = this.vis; NativeQueue<int3> visQueue = this.visQueue;
                 byte GetVis(int3 pos)
                 {
                     return vis[pos.x + dataSize * (pos.y + dataSize * pos.z)];
@@ -276,6 +278,7 @@ namespace Voxels
                 int chunkSize = this.chunkSize;
                 float voxelScale = this.voxelScale;
                 int dataSize = chunkSize + 2;
+                NativeArray<byte> vis = this.vis;
 
                 Voxel Get(in int3 pos)
                 {
@@ -354,7 +357,7 @@ namespace Voxels
                                 for (int q = y; q < max2; q++)
                                 {
                                     basePos = startPos + side1 * p + side2 * q + (i * forward);
-                                    if (Get(basePos).Equals(found) && (GetVis(basePos - forward) != 0))
+                                    if (Get(basePos).Equals(found) && (GetVis(basePos - forward) != 0) && !filled.IsSet(q + chunkSize * p))
                                     {
                                         // Matches after a gap in this column are ignored, so only
                                         // a contiguous run from y is counted.

@@ -126,24 +126,24 @@ namespace Voxels {
                              
                              // As a change order in a chunk updates the surfaces of the neighbouring chunks,
                              // we have to mark all potentially affected chunks as dirty
-                             var xNeighbours = ((voxelPos.x - 1) % chunkSize == 0) || ((voxelPos.x + 1) % chunkSize == 0);
-                             var yNeighbours = ((voxelPos.y - 1) % chunkSize == 0) || ((voxelPos.y + 1) % chunkSize == 0);
-                             var zNeighbours = ((voxelPos.z - 1) % chunkSize == 0) || ((voxelPos.z + 1) % chunkSize == 0);
+                             var xNeighbours = (voxelPos.x % chunkSize == 0) || ((voxelPos.x + 1) % chunkSize == 0);
+                             var yNeighbours = (voxelPos.y % chunkSize == 0) || ((voxelPos.y + 1) % chunkSize == 0);
+                             var zNeighbours = (voxelPos.z % chunkSize == 0) || ((voxelPos.z + 1) % chunkSize == 0);
 
                              int3[] affectedChunks =
                                  new int3[xNeighbours.Times(2).Plus(1) * yNeighbours.Times(2).Plus(1) *
                                           zNeighbours.Times(2).Plus(1)];
 
                              int index = 0;
-                             for (int x = -1;
+                             for (int x = xNeighbours.Times(-1);
                                   x <= 1;
-                                  x += xNeighbours.Times(2).Minus(1).Times(2).Plus(1).Minus(1))
-                             for (int y = -1;
+                                  x += xNeighbours.Times(-1).Plus(2))
+                             for (int y = yNeighbours.Times(-1);
                                   y <= 1;
-                                  y += yNeighbours.Times(2).Minus(1).Times(2).Plus(1).Minus(1))
-                             for (int z = -1;
+                                  y += yNeighbours.Times(-1).Plus(2))
+                             for (int z = zNeighbours.Times(-1);
                                   z <= 1;
-                                  z += zNeighbours.Times(2).Minus(1).Times(2).Plus(1).Minus(1)) {
+                                  z += zNeighbours.Times(-1).Plus(2)) {
                                  affectedChunks[index] = chunkPos + new int3(x, y, z);
                                  index++;
                              }
@@ -236,17 +236,10 @@ namespace Voxels {
 
                     if (!(spawnedChunks.TryGetValue(chunkPos, out var chunkData)) || chunkData == null) {
                         // check if this needs gameObject or not
-                        if (!meshingHandler.HasMesh && meshingHandler.LodLevel == 1 && chunkData != null) {
-                            // this needs no mesh so we should really clean up gameObject
-                            if (Application.isPlaying)
-                                UnityEngine.Object.Destroy(chunkData.gameObject);
-                            else {
-                                UnityEngine.Object.DestroyImmediate(chunkData.gameObject);
-                            }
-
-                            // remove chunk from spawned chunks and stop checking
+                        if (!meshingHandler.HasMesh && meshingHandler.LodLevel == 1) {
+                            // a new chunk with nothing to show needs no gameObject; go on with the next one
                             spawnedChunks.Remove(chunkPos);
-                            break;
+                            continue;
                         }
 
                         // create new GameObject for mesh
@@ -280,7 +273,7 @@ namespace Voxels {
                     }
 
                     // Position chunk
-                    chunkData.transform.localPosition = (((Vector3) chunkPos) * chunkSize - halfChunk) * voxelScale +
+                    chunkData.transform.localPosition = (((Vector3) chunkPos) * chunkSize) * voxelScale +
                                                         Vector3.one * 0.5f * voxelScale * (meshingHandler.LodLevel - 1);
                     // Stored so SetVisibility compares against the detail actually shown.
                     chunkData.LodLevel = meshingHandler.LodLevel;

@@ -1,0 +1,9 @@
+/// <summary>
+/// Tells hand-held items apart; converters and resources list the tools that may mine or gather them.
+/// </summary>
+public enum EquipableItemType
+{
+    WoodenAxe,
+    WoodenPickaxe,
+    Sword
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// The player stat a StatItem changes.
+/// </summary>
+public enum StatItemType
+{
+    Health
+}
