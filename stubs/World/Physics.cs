@@ -52,6 +52,8 @@ namespace UnityEngine
         {
             Vector3 s = transform.lossyScale, p = transform.position;
             var q = transform.rotation;
+            if (q.x == 0 && q.y == 0 && q.z == 0)
+                return new Bounds(p + Vector3.Scale(min + max, s) * 0.5f, Physics.Abs(Vector3.Scale(max - min, s)));
             var w = new Bounds(p + q * Vector3.Scale(min, s), Vector3.zero);
             for (int i = 1; i < 8; i++)
                 w.Encapsulate(p + q * Vector3.Scale(new Vector3((i & 1) != 0 ? max.x : min.x, (i & 2) != 0 ? max.y : min.y, (i & 4) != 0 ? max.z : min.z), s));
@@ -272,14 +274,14 @@ namespace UnityEngine
             foreach (var c in Object.FindObjectsOfType<Collider>())
                 if (c.enabled) all.Add(c);
             var now = new HashSet<(Collider, Collider)>();
+            var boxes = all.Exists(c => c.isTrigger) ? all.ConvertAll(c => c.bounds) : null;
             for (int i = 0; i < all.Count; i++)
             {
                 if (!all[i].isTrigger) continue;
-                var tb = all[i].bounds;
                 for (int j = 0; j < all.Count; j++)
                 {
                     var other = all[j];
-                    if (j == i || (other.isTrigger && j < i) || other.gameObject == all[i].gameObject || !Overlap(tb, other.bounds)) continue;
+                    if (j == i || (other.isTrigger && j < i) || other.gameObject == all[i].gameObject || !Overlap(boxes[i], boxes[j])) continue;
                     var key = touching.Contains((other, all[i])) ? (other, all[i]) : (all[i], other);
                     now.Add(key);
                     if (!touching.Contains(key)) Send(key, "OnTriggerEnter");
