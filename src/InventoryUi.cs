@@ -19,8 +19,7 @@ public class InventoryUi : Singleton<InventoryUi>
             {
                 CloseInventory();
             }
-            // Not over the pause menu or the game-over screen, which lock the player.
-            else if (Singleton<GameManager>.Instance.LockPlayer == false)
+            else
             {
                 OpenInventory();
             }
