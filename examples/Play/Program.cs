@@ -307,11 +307,8 @@ static class Play
         var footsteps = playerObject.AddComponent<Footsteps>();
         footsteps.startWalkVolumeCurve = AnimationCurve.Linear(0, 0, 1, 1);
         footsteps.stopWalkVolumeCurve = AnimationCurve.Linear(0, 1, 1, 0);
-        player.onStartWalking = new UnityEngine.Events.UnityEvent();
         player.onStartWalking.AddListener(footsteps.OnStartWalking);
-        player.onStopWalking = new UnityEngine.Events.UnityEvent();
         player.onStopWalking.AddListener(footsteps.OnStopWalking);
-        player.onChangeWalkSpeed = new FloatEvent();
         player.onChangeWalkSpeed.AddListener(footsteps.OnChangeWalkSpeed);
         var camera = New("PlayerCamera", playerObject, new Vector3(0, 0.8f, 0));
         camera.AddComponent<Camera>().tag = "MainCamera";
@@ -322,9 +319,6 @@ static class Play
         var axeObject = New("AxeModel", equip.RightHandGameObject);
         axeObject.AddComponent<MeshRenderer>();
         var tool = axeObject.AddComponent<EquipableTool>();
-        tool.onUseMine = new UnityEngine.Events.UnityEvent();
-        tool.onUseGather = new UnityEngine.Events.UnityEvent();
-        tool.onUseMiss = new UnityEngine.Events.UnityEvent();
         tool.onUseMiss.AddListener(() => Debug.Log("The axe hits nothing"));
         axeObject.SetActive(false);
         var swordObject = New("SwordModel", equip.RightHandGameObject);
@@ -369,7 +363,6 @@ static class Play
         nightfall.AddListener(() => ui.ShowHint("Night falls", true));
         Set(cycle, "timeTriggers", new[] { new DayNightCycle.Callback { callTime = 0.5f, callback = nightfall } });
 
-        loaded.onLoaded = new UnityEngine.Events.UnityEvent();
         loaded.onLoaded.AddListener(generator.OnTerrainGenerated);
         loaded.onLoaded.AddListener(loading.OnLoadingComplete);
         loaded.onLoaded.AddListener(() => cycle.enabled = true);
