@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Utilities;
@@ -31,12 +30,7 @@ public class ItemTests : System.IDisposable
     static Inventory Inv => Singleton<Inventory>.Instance;
     static InventoryUi Ui => Singleton<InventoryUi>.Instance;
 
-    static void Set(object o, string field, object v)
-    {
-        FieldInfo f = null;
-        for (var t = o.GetType(); f == null; t = t.BaseType) f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-        f.SetValue(o, v);
-    }
+    static void Set(object o, string field, object v) => W.Set(o, (field, v));
 
     static GameObject Go(string name, GameObject parent = null)
     {

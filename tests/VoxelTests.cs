@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.Events;
 using Utilities;
@@ -19,8 +18,7 @@ public class VoxelTests
 
     static readonly Int3[] Dirs = { (1, 0, 0), (-1, 0, 0), (0, 1, 0), (0, -1, 0), (0, 0, 1), (0, 0, -1) };
     static Int3 Add(Int3 a, Int3 b) => (a.x + b.x, a.y + b.y, a.z + b.z);
-    static void Field(object o, string name, object value) =>
-        o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(o, value);
+    static void Field(object o, string name, object value) => W.Set(o, (name, value));
     static IEnumerable<Int3> Box(Int3 min, Int3 max) =>
         from x in Enumerable.Range(min.x, max.x - min.x + 1) from y in Enumerable.Range(min.y, max.y - min.y + 1)
         from z in Enumerable.Range(min.z, max.z - min.z + 1) select new Int3(x, y, z);
