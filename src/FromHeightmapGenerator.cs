@@ -63,7 +63,7 @@ public class FromHeightmapGenerator : Generator
             int x = UnityEngine.Random.Range(20, size - 20);
             int z = UnityEngine.Random.Range(20, size - 20);
             Vector3 pos = new Vector3(x - heightmapGenerator.HeightMap.GetLength(0) / 2, 0, z - heightmapGenerator.HeightMap.GetLength(1) / 2);
-            pos = HelperFunctions.FindYPosition(pos);
+            pos = HelperFunctions.FindYPositionOnLayer(pos, mask);
             // Points lower than 0.6 are retried, so the loop runs until the full amount has landed
             // above that height.
             if (pos.y < .6f)

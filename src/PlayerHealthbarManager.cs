@@ -34,8 +34,10 @@ public class PlayerHealthbarManager : Singleton<PlayerHealthbarManager>
             float healthPct = Mathf.Lerp(startFillPct, endFillPct, timeElapsed / changeTime);
             healthBarSlider.value = healthPct;
             fill.color = gradient.Evaluate(healthPct);
-            timeElapsed += Time.deltaTime;
+            timeElapsed += Time.unscaledDeltaTime;
             yield return null;
         }
+        healthBarSlider.value = endFillPct;
+        fill.color = gradient.Evaluate(endFillPct);
     }
 }

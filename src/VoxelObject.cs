@@ -266,9 +266,9 @@ public class VoxelObject : MonoBehaviour, ISerializationCallbackReceiver
 
     public void ImportData(VoxelContainer.SerializedVoxelData[] data)
     {
-        // Clearing isLoaded lets Setup run the generators over the imported data before the mesher
+        // Setting isLoaded keeps the imported voxels: Setup skips the generators before the mesher
         // is forced to finish all chunks.
-        isLoaded = false;
+        isLoaded = true;
         serializedData = data;
         voxels = new(data, null);
         voxels.ApplyChanges();

@@ -43,6 +43,7 @@ public class CombatTests
         W.Add<HeightMapSettings>();
         var (terrain, em, ore) = (W.Terrain(GenerationMode.Preview), W.Add<EnemyManager>(), W.Add<OreSpawner>());
         terrain.GetComponent<VoxelObject>().enabled = false;
+        (em.layerMask, ore.layerMask) = (1, 1); // the ground's layer 0
         W.Set(em, ("enemyCountInDay", enemies), ("spawnHour", hour), ("enemyPrefab", enemy), ("fromHeightmapGenerator", terrain));
         (ore.corruptOreCountInDay, ore.ironOreCountInDay) = (new[] { 1 }, new[] { 0 });
         W.Set(ore, ("corruptOrePrefab", CreatePrefab("Ore")), ("fromHeightmapGenerator", terrain));
@@ -131,7 +132,8 @@ public class CombatTests
         pc.TakeDamage(30, behind); // out of sight: an indicator points right-behind
         Step(40);
         Equal(70, pc.CurrentHealth);
-        Equal(0.7f, Singleton<PlayerHealthbarManager>.Instance.healthBarSlider.value, 0.015f);
+        var bar = Singleton<PlayerHealthbarManager>.Instance.healthBarSlider;
+        Equal(0.7f, bar.value, 1e-5f);
         True(Object.FindObjectOfType<Image>().color.a > 0.2f);
         var arrow = Single(W.All("Arrow"));
         Equal(211, arrow.localEulerAngles.z, 1f);
@@ -143,6 +145,8 @@ public class CombatTests
         pc.TakeDamage(59.95f, null);
         True(W.Get<GameObject>(pc, "gameOver").activeSelf);
         Equal((CursorLockMode.None, true, 0f, true), (Cursor.lockState, Cursor.visible, Time.timeScale, Game.LockPlayer));
+        Step(40); // the bar still falls to the health left while time stands still
+        Equal(0.0005f, bar.value, 1e-5f);
     }
 
     [Fact]

@@ -144,7 +144,8 @@ public class VoxelTests
         var vision = player.AddComponent<PlayerVisionRange>();
         Field(vision, "visionRange", 4);
         var solid = Box((0, 0, 0), (23, 0, 0)).ToHashSet();
-        var vo = Make(solid, scale: 0.5f, limitedVision: true); // chunk c's centre is 2c + 1 local units along x
+        var vo = Make(solid, scale: 0.5f, limitedVision: true, // chunk c's centre is 2c + 1 local units along x
+            before: go => go.GetComponent<VoxelObject>().settings.colliderType = VoxelMesher.ColliderType.Mesh);
         int Lod(int x) => Chunks(vo).Single(c => c.Position == new Int3(x, 0, 0)).LodLevel;
         Host.Step(3);
 
@@ -155,6 +156,8 @@ public class VoxelTests
         Assert.Equal((4, 2, 1), (Lod(0), Lod(2), Lod(5)));
         Assert.True(VisibleFaces(solid).Where(f => f.Item1.x >= 20).ToHashSet()
             .SetEquals(MeshFaces(vo, 0.5f, c => c.Position == new Int3(5, 0, 0))));
+        Assert.True(Physics.Raycast(new Ray(new Vector3(10.6f, 5, 0), Vector3.down), out var hit)); // first spawned coarse
+        Assert.Equal((Chunks(vo).Single(c => c.Position == new Int3(5, 0, 0)).transform, 0.25f), (hit.transform, hit.point.y));
         var far = Chunks(vo).Single(c => c.Position == new Int3(0, 0, 0)); // one 4-voxel cell covering voxels 0..3
         var xs = far.GetComponent<MeshFilter>().sharedMesh.vertices.Select(v => v.x + far.transform.localPosition.x);
         Assert.Equal((-0.25f, 1.75f), (xs.Min(), xs.Max()));
@@ -164,17 +167,18 @@ public class VoxelTests
     public void ImportedAndInstantiatedObjectsHaveTheSameVoxelsAndMeshes()
     {
         var solid = Box((-2, 0, -1), (1, 1, 0)).ToHashSet();
-        var vo = Make(new Int3[0]);
+        var vo = Make(solid.Append((0, 2, 0)));
         Host.Step(1);
-        vo.ImportData(solid.Select(p => new VoxelContainer.SerializedVoxelData
-            { x = p.x, y = p.y, z = p.z, voxel = BlockType.Dirt }).ToArray());
+        vo.SetLocal((0, 2, 0), BlockType.Air); // mined before saving: the import keeps it mined
+        vo.OnBeforeSerialize();
+        vo.ImportData(W.Get<VoxelContainer.SerializedVoxelData[]>(vo, "serializedData"));
 
         Assert.True(VisibleFaces(solid).SetEquals(MeshFaces(vo, 1)));
         var copy = Object.Instantiate(vo.gameObject).GetComponent<VoxelObject>();
         Host.Step(3);
 
         Assert.All(Box((-3, -1, -2), (2, 2, 1)), p => Assert.Equal(vo.GetLocal(p).blockType, copy.GetLocal(p).blockType));
-        Assert.Equal(BlockType.Dirt, copy.GetLocal((-2, 0, -1)).blockType);
+        Assert.Equal(BlockType.Stone, copy.GetLocal((-2, 0, -1)).blockType);
         Assert.True(VisibleFaces(solid).SetEquals(MeshFaces(copy, 1)));
         Assert.Equal(Chunks(vo).Length, Chunks(copy).Length);
     }

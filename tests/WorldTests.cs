@@ -193,8 +193,9 @@ public class WorldTests
     {
         W.Add<HeightMapSettings>();
         W.Ground();
-        var ore = W.Add<OreSpawner>();
-        (ore.corruptOreCountInDay, ore.ironOreCountInDay) = (new[] { 2, 0, 5 }, new[] { 1, 3 });
+        var (ore, roof) = (W.Add<OreSpawner>(), W.Add<BoxCollider>());
+        (roof.gameObject.layer, roof.center, roof.size) = (1, new Vector3(0, 10, 0), new Vector3(300, 1, 300));
+        (ore.corruptOreCountInDay, ore.ironOreCountInDay, ore.layerMask) = (new[] { 2, 0, 5 }, new[] { 1, 3 }, 1); // under the roof on layer 1
         W.Set(ore, ("corruptOrePrefab", CreatePrefab("Corrupt")), ("ironOrePrefab", CreatePrefab("Iron")),
             ("fromHeightmapGenerator", W.Terrain(Full)));
         ore.TrySpawnOre(1);

@@ -278,6 +278,7 @@ static class Play
 
         // Terrain, loaded before the player is let in
         var terrainObject = New("Terrain");
+        terrainObject.layer = 6; // the ground layer that enemies and ore are spawned on
         var terrain = Terrain(terrainObject, GenerationMode.Full);
         Set(terrain, "limitedVision", true);
         var generator = terrainObject.GetComponent<FromHeightmapGenerator>();
@@ -376,14 +377,14 @@ static class Play
         enemies.enemyCountInDay = new[] { 2, 3, 4 };
         Set(enemies, "enemyPrefab", enemy);
         Set(enemies, "fromHeightmapGenerator", generator);
-        enemies.layerMask = ~0;
+        enemies.layerMask = 1 << terrainObject.layer;
         var ores = New("OreSpawner").AddComponent<OreSpawner>();
         ores.corruptOreCountInDay = new[] { 1, 2, 3 };
         ores.ironOreCountInDay = new[] { 3, 3, 3 };
         Set(ores, "corruptOrePrefab", Gatherable(Host.CreatePrefab("CorruptOre"), Vector3.one, EquipableItemType.WoodenPickaxe, Item<Item>("Corrupt Ore"), 1));
         Set(ores, "ironOrePrefab", Gatherable(Host.CreatePrefab("IronOre"), Vector3.one, EquipableItemType.WoodenPickaxe, Item<Item>("Iron Ore"), 1));
         Set(ores, "fromHeightmapGenerator", generator);
-        ores.layerMask = ~0;
+        ores.layerMask = 1 << terrainObject.layer;
 
         // Ocean, spaceship, pause menu
         var ocean = New("Ocean", position: new Vector3(0, 0, 0));

@@ -256,16 +256,14 @@ namespace Voxels {
                         chunkData = newChunk.AddComponent<ChunkTag>();
                         chunkData.Position = chunkPos;
                         chunkData.LodLevel = meshingHandler.LodLevel;
-                        // Mesh colliders are added only to chunks first spawned at full detail.
-                        if (meshingHandler.LodLevel == 1) {
-                            if (colliderType == ColliderType.Mesh || colliderType == ColliderType.ConvexMesh) {
-                                var collider = newChunk.AddComponent<MeshCollider>();
-                                collider.cookingOptions = MeshColliderCookingOptions.CookForFasterSimulation |
-                                                          MeshColliderCookingOptions.WeldColocatedVertices |
-                                                          MeshColliderCookingOptions.UseFastMidphase;
-                                if (colliderType == ColliderType.ConvexMesh) {
-                                    collider.convex = true;
-                                }
+                        // Every new chunk gets its mesh collider; it takes the chunk's mesh once shown at full detail.
+                        if (colliderType == ColliderType.Mesh || colliderType == ColliderType.ConvexMesh) {
+                            var collider = newChunk.AddComponent<MeshCollider>();
+                            collider.cookingOptions = MeshColliderCookingOptions.CookForFasterSimulation |
+                                                      MeshColliderCookingOptions.WeldColocatedVertices |
+                                                      MeshColliderCookingOptions.UseFastMidphase;
+                            if (colliderType == ColliderType.ConvexMesh) {
+                                collider.convex = true;
                             }
                         }
 

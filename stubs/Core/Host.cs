@@ -56,7 +56,7 @@ namespace UnityEngine
             if (pending != null) LoadScene(pending);
             Time.deltaTime = FrameTime * Time.timeScale;
             Time.time += Time.deltaTime;
-            Time.unscaledTime += FrameTime;
+            Time.unscaledTime += Time.unscaledDeltaTime = FrameTime;
             Time.frameCount++;
             Input.NextFrame();
             if (Time.timeScale > 0)
@@ -95,7 +95,7 @@ namespace UnityEngine
             SetInput(new KeyCode[0]);
             Input.NextFrame();
             Input.NextFrame();
-            Time.time = Time.unscaledTime = Time.deltaTime = 0;
+            Time.time = Time.unscaledTime = Time.unscaledDeltaTime = Time.deltaTime = 0;
             Time.frameCount = 0;
             Time.timeScale = 1;
             Time.fixedStep = 0;
