@@ -17,7 +17,7 @@ public class FromHeightmapGenerator : Generator
 
     public override void Generate(VoxelObject voxels)
     {
-        heightmapGenerator = new HeightMapGenerator();
+        heightmapGenerator = new HeightMapGenerator(settings);
         heightmapGenerator.GenerateHeightmap(mode);
         heightmapGenerator.GenerateBlockTypeMap();
 

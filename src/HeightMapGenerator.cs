@@ -2,7 +2,7 @@ using Unity.Mathematics;
 using UnityEngine;
 
 /// <summary>
-/// Builds a square heightmap in 0..1 from the two noises of HeightMapSettings, the surface block of
+/// Builds a square heightmap in 0..1 from the two noises of the HeightMapSettings it is given, the surface block of
 /// each column, and the trees on the grass.
 /// </summary>
 public class HeightMapGenerator
@@ -14,7 +14,12 @@ public class HeightMapGenerator
     public float[,] HeightMap { get; private set; }
     public BlockType[,] BlockTypes { get; private set; }
 
-    private HeightMapSettings settings => Singleton<HeightMapSettings>.Instance;
+    private readonly HeightMapSettings settings;
+
+    public HeightMapGenerator(HeightMapSettings settings)
+    {
+        this.settings = settings;
+    }
 
     private static int GetSize(GenerationMode mode)
     {

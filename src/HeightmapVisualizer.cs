@@ -17,7 +17,7 @@ public class HeightmapVisualizer : MonoBehaviour
             return;
         }
 
-        var heightMapGenerator = new HeightMapGenerator();
+        var heightMapGenerator = new HeightMapGenerator(settings);
         heightMapGenerator.GenerateHeightmap(GenerationMode.Preview);
         Texture2D tex = HeightmapHelper.GenerateTextureFromHeightmap(heightMapGenerator.HeightMap);
 

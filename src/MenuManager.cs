@@ -16,8 +16,9 @@ public class MenuManager : MonoBehaviour
     public void GeneratePreview()
     {
         var oldInstance = generatorInstance;
-        generatorInstance = Instantiate(generatorPrefab);
+        // The instance generates its terrain while it is instantiated, so it takes the parameters from the prefab.
         generatorPrefab.SetParameters(settings, genMode);
+        generatorInstance = Instantiate(generatorPrefab);
 
         // The old preview stays for 1 second before it is destroyed.
         if (oldInstance != null)

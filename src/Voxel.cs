@@ -20,5 +20,5 @@ public struct Voxel : IEquatable<Voxel>
     public static bool operator ==(Voxel v, BlockType b) { return v.blockType == b; }
     public static bool operator !=(Voxel v, BlockType b) { return v.blockType != b; }
     public override bool Equals(object obj) { return obj is Voxel && Equals((Voxel)obj); }
-    public override int GetHashCode() { return base.GetHashCode(); }
+    public override int GetHashCode() { return blockType.GetHashCode(); }
 }

@@ -151,7 +151,7 @@ public class VoxelObject : MonoBehaviour, ISerializationCallbackReceiver
 
     #endregion
 
-    async Task Update()
+    void Update()
     {
         currentTick += Time.deltaTime;
 
@@ -168,7 +168,9 @@ public class VoxelObject : MonoBehaviour, ISerializationCallbackReceiver
             // Subtracting keeps the overshoot, so with tickTime 1 and an accumulated 1.2 the next
             // tick fires 0.8 later and ticks stay on average one per tickTime.
             currentTick -= settings.tickTime;
-            await UpdateVoxels();
+            // The frame waits for the tick, so no Update applies changes or meshes while voxel
+            // logic still runs.
+            UpdateVoxels().Wait();
         }
         voxels.ClearChangeHistory();
     }

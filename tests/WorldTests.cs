@@ -45,8 +45,8 @@ static class W
         go.SetActive(true);
         return vo;
     }
-    public static FromHeightmapGenerator Terrain(GenerationMode mode, GameObject go = null) =>
-        Voxels<FromHeightmapGenerator>(g => Set(g, ("mode", mode)), go).GetComponent<FromHeightmapGenerator>();
+    public static FromHeightmapGenerator Terrain(GenerationMode mode, GameObject go = null, HeightMapSettings settings = null) =>
+        Voxels<FromHeightmapGenerator>(g => g.SetParameters(settings ?? Singleton<HeightMapSettings>.Instance, mode), go).GetComponent<FromHeightmapGenerator>();
     public static void Ground(float top = 1) => Add<BoxCollider>().size = new Vector3(300, 2 * top, 300);
 }
 
@@ -54,18 +54,18 @@ public class WorldTests
 {
     public WorldTests() => Reset();
 
-    static HeightMapGenerator Map(GenerationMode mode)
+    static HeightMapGenerator Map(GenerationMode mode, HeightMapSettings settings = null)
     {
-        var hm = new HeightMapGenerator();
+        var hm = new HeightMapGenerator(settings ?? Singleton<HeightMapSettings>.Instance);
         hm.GenerateHeightmap(mode);
         hm.GenerateBlockTypeMap();
         return hm;
     }
 
     // Every column as FromHeightmapGenerator lays it (maxHeight 64) from the current settings.
-    static void AssertColumns(VoxelObject vo, GenerationMode mode)
+    static void AssertColumns(VoxelObject vo, GenerationMode mode, HeightMapSettings settings = null)
     {
-        var hm = Map(mode);
+        var hm = Map(mode, settings);
         int s = hm.HeightMap.GetLength(0), empty = 0;
         for (int x = 0; x < s; x++)
             for (int z = 0; z < s; z++)
@@ -90,10 +90,13 @@ public class WorldTests
     public void TerrainLaysBedrockStoneAndSurfaceInBothModes()
     {
         W.Add<HeightMapSettings>();
-        var (preview, full) = (W.Terrain(Preview), W.Terrain(Full));
+        var custom = new GameObject().AddComponent<HeightMapSettings>(); // the full map's own settings, not the menu's
+        custom.PerlinNoiseSettings.Amplitude = custom.RidgedNoiseSettings.Amplitude = 0; // flat at 0: no column is laid
+        var (preview, full) = (W.Terrain(Preview), W.Terrain(Full, settings: custom));
         Step();
         AssertColumns(preview.GetComponent<VoxelObject>(), Preview);
-        AssertColumns(full.GetComponent<VoxelObject>(), Full);
+        AssertColumns(full.GetComponent<VoxelObject>(), Full, custom);
+        Equal(0f, Map(Full, custom).HeightMap.Cast<float>().Max());
         Equal("Stone,Grass,Sand,Snow", string.Join(",", Map(Full).BlockTypes.Cast<BlockType>().Distinct().OrderBy(b => b)));
     }
 
@@ -117,13 +120,14 @@ public class WorldTests
     {
         var settings = W.Add<HeightMapSettings>();
         var menu = W.Add<MenuManager>();
-        menu.generatorPrefab = W.Terrain(Preview, CreatePrefab("Preview"));
+        menu.generatorPrefab = W.Terrain(Full, CreatePrefab("Preview")); // the menu's preview mode wins
         var (mixer, slider) = (new AudioMixer(), W.Add<Slider>());
         mixer.SetFloat("musicVol", -20);
         W.Set(menu, ("mixer", mixer), ("volumeSlider", slider));
         Step(2);
         Equal(0.1f, slider.value, 3);
         var first = Object.FindObjectOfType<FromHeightmapGenerator>();
+        AssertColumns(first.GetComponent<VoxelObject>(), Preview);
 
         menu.SetPerlinAmplitude(2); menu.SetPerlinOctaves(2.7f); menu.SetPerlinFrequency(5.9f);
         menu.SetRigidAmplitude(3); menu.SetRigidOctaves(1); menu.SetRigidFrequency(4);

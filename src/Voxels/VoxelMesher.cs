@@ -205,7 +205,8 @@ namespace Voxels {
             // Pending jobs are kept. When they finish, CheckPendingMeshes creates new chunk
             // objects for them, because this map is empty.
             spawnedChunks.Clear();
-            foreach (Transform child in transform) {
+            // A copy is walked, since DestroyImmediate takes a child out of the transform at once.
+            foreach (Transform child in transform.Cast<Transform>().ToList()) {
                 var chunkTag = child.GetComponent<ChunkTag>();
                 if (chunkTag != null) {
                     // Destroy cannot run in edit mode, so DestroyImmediate is used there.
