@@ -40,8 +40,6 @@ namespace Utilities
     public static class ArithmeticExtensions
     {
         public static int Times(this bool b, int n) { return b ? n : 0; }
-        public static int Times(this int a, int n) { return a * n; }
         public static int Plus(this int a, int n) { return a + n; }
-        public static int Minus(this int a, int n) { return a - n; }
     }
 }
