@@ -1,4 +1,4 @@
-// Combat, enemies, day cycle, pause, loading and victory (issue 6), played through the game's own classes.
+// Combat, enemies, day cycle, pause, loading and victory, played through the game's own classes.
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.Events;

@@ -1,4 +1,4 @@
-// Heightmap world, sample world and menu (issue 4), played through the game's own classes.
+// Heightmap world, sample world and menu, played through the game's own classes.
 using System;
 using System.IO;
 using System.Linq;
