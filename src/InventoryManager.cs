@@ -12,7 +12,7 @@ public class InventoryManager : Singleton<InventoryManager>
         Singleton<EquipManager>.Instance.EquipItem(item, EquipSlot.RightHand);
     }
 
-    public void OnStatItemuUse(StatItemType itemType, int amount)
+    public void OnStatItemUse(StatItemType itemType, int amount)
     {
         switch (itemType)
         {

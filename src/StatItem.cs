@@ -13,7 +13,7 @@ public class StatItem : Item
     public override void Use()
     {
         base.Use();
-        Singleton<InventoryManager>.Instance.OnStatItemuUse(itemType, amount);
+        Singleton<InventoryManager>.Instance.OnStatItemUse(itemType, amount);
         
         Singleton<Inventory>.Instance.RemoveItem(this);
 

@@ -110,7 +110,7 @@ namespace Voxels
                 }
 
                 int3 maxPos = new int3(chunkSize, chunkSize, chunkSize);
-                int3 minMaChunkSize = new int3(0, 0, 0);
+                int3 boxSize = new int3(0, 0, 0);
                 bool earlyQuit = false;
                 for (int y = minPos.y; y < maxPos.y; y++)
                 {
@@ -125,13 +125,13 @@ namespace Voxels
                                 testPos = new int3(x, y, z);
                                 if (GetVis(testPos) == 0 && !filled.IsSet(x + chunkSize * (y + chunkSize * z)))
                                 {
-                                    minMaChunkSize.z++;
+                                    boxSize.z++;
                                 }
                                 else
                                 {
                                     // Clamps the z extent to the run found so far, so later rows
                                     // only check that range.
-                                    maxPos.z = minPos.z + minMaChunkSize.z;
+                                    maxPos.z = minPos.z + boxSize.z;
                                     break;
                                 }
                             }
@@ -150,27 +150,27 @@ namespace Voxels
                             // A row failed partway, so x is capped at the columns already
                             // accepted. On the base row the y loop keeps going; on later rows it
                             // ends y growth.
-                            maxPos.x = math.max(1, minPos.x + minMaChunkSize.x);
+                            maxPos.x = math.max(1, minPos.x + boxSize.x);
                             if (y != minPos.y)
                                 break;
                             earlyQuit = false;
                             break;
                         }
                         if (y == minPos.y)
-                            minMaChunkSize.x++;
+                            boxSize.x++;
                     }
                     if (earlyQuit)
                     {
                         // Only complete x-by-z layers count towards the height, so a failed layer
                         // is left out.
-                        maxPos.y = math.max(1, minPos.y + minMaChunkSize.y);
+                        maxPos.y = math.max(1, minPos.y + boxSize.y);
                         break;
                     }
-                    minMaChunkSize.y++;
+                    boxSize.y++;
                 }
 
                 // Boxes cannot be 0 in size in any direction.
-                if (math.any(minMaChunkSize == new int3(0, 0, 0)))
+                if (math.any(boxSize == new int3(0, 0, 0)))
                 {
                     return;
                 }
@@ -290,7 +290,7 @@ namespace Voxels
                     int3 offset = pos - chunkPos * chunkSize + new int3(1, 1, 1);
                     return vis[offset.x + dataSize * (offset.y + dataSize * offset.z)];
                 }
-                void CreateUVs(float3 at, in Voxel voxel, int size1, int size2)
+                void CreateQuad(float3 at, in Voxel voxel, int size1, int size2)
                 {
                     // Converts world voxel coordinates to chunk-local ones, then moves half a
                     // voxel back along each axis so the quad lies on the voxel's face.
@@ -392,7 +392,7 @@ namespace Voxels
                             }
 
                             // Create quad
-                            CreateUVs(start, found, i1 == 0 ? 1 : i1, i2);
+                            CreateQuad(start, found, i1 == 0 ? 1 : i1, i2);
                         }
                     }
                 }
@@ -464,8 +464,8 @@ namespace Voxels
         public void UpdateColliders(GameObject go)
         {
             BoxCollider[] colliders = go.GetComponents<BoxCollider>();
-            int collides = job.colliderMinMaxes.Length / 2;
-            for (int i = 0; i < collides; i++)
+            int colliderCount = job.colliderMinMaxes.Length / 2;
+            for (int i = 0; i < colliderCount; i++)
             {
                 BoxCollider c;
                 // BoxCollider found
@@ -478,7 +478,7 @@ namespace Voxels
                 c.center = (Vector3)(min + max) / 2;
                 c.size = max - min;
             }
-            for (int i = collides; i < colliders.Length; i++)
+            for (int i = colliderCount; i < colliders.Length; i++)
             {
                 // Destroy is deferred and only works in play mode. In the editor DestroyImmediate
                 // is required.
