@@ -23,7 +23,7 @@ public class EquipManager : Singleton<EquipManager>
     {
         // One entry per EquipSlot value. Indexing by (int)slot assumes the enum values run from 0
         // to count - 1.
-        EquipSlotsCount = System.Enum.GetNames(typeof(EquipSlot)).Length;
+        EquipSlotsCount = Enum.GetNames(typeof(EquipSlot)).Length;
 
         currentEquipment = new EquipableItem[EquipSlotsCount];
     }

@@ -30,8 +30,8 @@ public abstract class Equipable : MonoBehaviour, IEquipable
     /// These two are non-null while their coroutine runs and act as busy flags that block use and
     /// unequipping.
     /// </summary>
-    protected System.Collections.IEnumerator equipAnimation;
-    protected System.Collections.IEnumerator attackAnimation;
+    protected IEnumerator equipAnimation;
+    protected IEnumerator attackAnimation;
 
     public abstract void ItemUseBehaviour();
 
@@ -106,7 +106,7 @@ public abstract class Equipable : MonoBehaviour, IEquipable
         PlayAttackAnimation();
     }
 
-    private System.Collections.IEnumerator OnEquipAnimation(Transform hand, float handAngle)
+    private IEnumerator OnEquipAnimation(Transform hand, float handAngle)
     {
         float handTargetX = hand.localEulerAngles.x + handAngle;
 
@@ -198,7 +198,7 @@ public abstract class Equipable : MonoBehaviour, IEquipable
     /// This obviosly assumes the Equipable object is on the hand GameObject,
     /// If Animation would get more complicated this should be rewriten
     /// </summary>
-    private System.Collections.IEnumerator AttackAnimation()
+    private IEnumerator AttackAnimation()
     {
         Transform hand = Singleton<EquipManager>.Instance.RightHandGameObject.transform;
         var equipedItem = transform;

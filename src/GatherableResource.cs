@@ -33,7 +33,7 @@ public class GatherableResource : MonoBehaviour
         {
             Resource ret = resourcesToBeGathered[0];
             resourcesToBeGathered.Remove(ret);
-            string s = string.Concat(ret.amount, "x ", ret.item.name, "\n");
+            string s = ret.amount + "x " + ret.item.name + "\n";
             Singleton<GameUiManager>.Instance.ShowHint("Added to Inventory\n"+ s, true);
             // The object is destroyed once its last entry is taken; that entry is still returned.
             DestroyResourceIfEmpty();

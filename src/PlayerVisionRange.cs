@@ -7,7 +7,7 @@ public class PlayerVisionRange : MonoBehaviour
     /// <summary>
     /// Starting far in the past makes the first Update broadcast immediately.
     /// </summary>
-    private float lastUpdateTime = -2147483648;
+    private float lastUpdateTime = int.MinValue;
     
     public static event System.Action<Vector3, int> OnVisionUpdate;
 

@@ -29,7 +29,7 @@ public class Victory : MonoBehaviour
         }
     }
 
-    private System.Collections.IEnumerator EndGame(GameObject player)
+    private IEnumerator EndGame(GameObject player)
     {
         spaceshipCam.gameObject.SetActive(true);
         player.SetActive(false);
