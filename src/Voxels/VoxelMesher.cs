@@ -119,10 +119,7 @@ namespace Voxels {
             // Get affected chunks from voxel changes
             foreach (var affectedChunk in voxels.CurrentChangeHistory().
                          SelectMany(voxelPos => {
-                             var chunkPos = new int3(
-                                 FloorDiv(voxelPos.x, chunkSize),
-                                 FloorDiv(voxelPos.y, chunkSize),
-                                 FloorDiv(voxelPos.z, chunkSize));
+                             int3 chunkPos = ConvertToChunkPos(voxelPos);
                              
                              // As a change order in a chunk updates the surfaces of the neighbouring chunks,
                              // we have to mark all potentially affected chunks as dirty
